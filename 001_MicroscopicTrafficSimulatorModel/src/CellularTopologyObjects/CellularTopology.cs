@@ -182,7 +182,7 @@ namespace Microscopic_Traffic_Simulator___Model.CellularTopologyObjects
 
             // Generators and GPS records are set up only on a start from the initial state, not on
             // a resume after a pause.
-            if (simulation.SimulationState == SimulationState.BeforeSimulationStart)
+            if (simulation.SimulationState == SimulationState.SimulationStopped)
             {
                 generatorsManager.InitializeGenerators();
                 gpsRecordsManager.LoadInputRecordsAndInitializeOutputRecords();

@@ -27,6 +27,8 @@ namespace Microscopic_Traffic_Simulator___Model.TrafficObjects
         private const int GeneratorSimulationPriority = 0;
         public int Priority { get { return GeneratorSimulationPriority; } }
 
+        // Its listeners are not serializable, so the event is not saved with the topology.
+        [field: NonSerialized]
         internal event EventHandler WasZeroTicketsNowOneTicketIsAvailable;
 
         internal Car GetNewCar(out bool lastTicketUsed, TransitionFunctionParameters transitionFunctionParameters)
