@@ -1,6 +1,6 @@
 using Microscopic_Traffic_Simulator.ViewModels;
 
-namespace Microscopic_Traffic_Simulator
+namespace Microscopic_Traffic_Simulator.Views
 {
     /// <summary>
     /// Thin wrapper over the application settings. Setters change only the in-memory values until

@@ -71,12 +71,13 @@ namespace Microscopic_Traffic_Simulator.ViewModels
         }
 
         /// <summary>
-        /// Replaces any generator already on the start node and publishes no message, so redrawing
-        /// is up to the caller.
+        /// Replaces any generator already on the start node. The message marks the topology
+        /// unsaved; redrawing is up to the caller.
         /// </summary>
-        internal static void CreateGeneratorForLane(Lane laneWhereGeneratorToAdd)
+        internal void CreateGeneratorForLane(Lane laneWhereGeneratorToAdd)
         {
             laneWhereGeneratorToAdd.StartNode.Generator = new Generator();
+            messenger.GetEvent<ConstructionViewModel.GeometricTopologyModifiedMessage>().Publish();
         }
     }
 }

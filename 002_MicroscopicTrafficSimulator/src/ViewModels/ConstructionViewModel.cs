@@ -44,8 +44,9 @@ namespace Microscopic_Traffic_Simulator.ViewModels
             set
             {
                 currentLaneType = value;
-                OnPropertyChanged("CurrentLaneType");
+                // Published first, so the canvas holds the new type when the view hears of it.
                 messenger.GetEvent<LaneTypeChangedMessage>().Publish(value);
+                OnPropertyChanged("CurrentLaneType");
             }
         }
 

@@ -419,7 +419,7 @@ namespace Microscopic_Traffic_Simulator.ViewModels
             // Only when the simulation panel is active and its simulation has started are
             // generator events detached, before the topology is replaced.
             if (this.CurrentTopPanelViewModel == this.SimulationControlViewModel &&
-                this.SimulationControlViewModel.CellularTopology.Simulation.SimulationState != Microscopic_Traffic_Simulator___Model.SimulationControl.SimulationState.NotStarted)
+                this.SimulationControlViewModel.CellularTopology.Simulation.SimulationState != Microscopic_Traffic_Simulator___Model.SimulationControl.SimulationState.SimulationStopped)
             {
                 this.SimulationControlViewModel.CellularTopology.GeneratorsManager.DetachFromGeneratorEvents();
             }

@@ -195,9 +195,11 @@ namespace Microscopic_Traffic_Simulator.ViewModels
                 return;
             }
 
+            // Deserialized here rather than through Import, which shows its own errors and would
+            // leave no parameters behind.
             try
             {
-                Import(PathToParameters);
+                parameters = Parameters.Deserialize(PathToParameters);
             }
             catch
             {

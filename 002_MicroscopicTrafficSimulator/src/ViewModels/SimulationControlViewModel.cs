@@ -142,17 +142,17 @@ namespace Microscopic_Traffic_Simulator.ViewModels
 
         bool IsNotRunning
         {
-            get { return cellularTopology.Simulation.SimulationState != SimulationState.Running; }
+            get { return cellularTopology.Simulation.SimulationState != SimulationState.SimulationRunning; }
         }
 
         bool CanPause
         {
-            get { return cellularTopology.Simulation.SimulationState == SimulationState.Running; }
+            get { return cellularTopology.Simulation.SimulationState == SimulationState.SimulationRunning; }
         }
 
         bool SimulationStarted
         {
-            get { return CanPause || cellularTopology.Simulation.SimulationState == SimulationState.Paused; }
+            get { return CanPause || cellularTopology.Simulation.SimulationState == SimulationState.SimulationPaused; }
         }
 
         /// <summary>
@@ -330,7 +330,7 @@ namespace Microscopic_Traffic_Simulator.ViewModels
         {
             // A running simulation is stopped before construction mode takes over. A paused one is
             // left as it is.
-            if (cellularTopology.Simulation.SimulationState == SimulationState.Running)
+            if (cellularTopology.Simulation.SimulationState == SimulationState.SimulationRunning)
                 Stop();
 
             cellularTopology.GeneratorsManager.DetachFromGeneratorEvents();
@@ -358,7 +358,7 @@ namespace Microscopic_Traffic_Simulator.ViewModels
             int? seed = null;
             var noSimulationStarted = false;
 
-            if (cellularTopology.Simulation.SimulationState == SimulationState.NotRunning)
+            if (cellularTopology.Simulation.SimulationState == SimulationState.SimulationStopped)
             {
                 noSimulationStarted = true;
 

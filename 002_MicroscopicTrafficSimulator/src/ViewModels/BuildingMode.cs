@@ -1,0 +1,12 @@
+namespace Microscopic_Traffic_Simulator.ViewModels
+{
+    /// <summary>
+    /// What a click on the canvas builds.
+    /// </summary>
+    enum BuildingMode
+    {
+        None,
+        Lane,
+        Generator
+    }
+}

@@ -1,0 +1,20 @@
+using System.Windows;
+
+namespace Microscopic_Traffic_Simulator.Views
+{
+    /// <summary>
+    /// Interaction logic for ParametersWindow.xaml. OK uses the parameters and closes the dialog.
+    /// </summary>
+    public partial class ParametersWindow : Window
+    {
+        public ParametersWindow()
+        {
+            InitializeComponent();
+        }
+
+        private void OkButton_Click(object sender, RoutedEventArgs e)
+        {
+            Close();
+        }
+    }
+}
