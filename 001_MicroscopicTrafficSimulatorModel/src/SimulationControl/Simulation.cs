@@ -253,8 +253,9 @@ namespace Microscopic_Traffic_Simulator___Model.SimulationControl
                     {
                         TimeSpan nextActionTime = eventsQueue.Top.Key.Time;
                         bool isModelTimeToPauseReached = nextActionTime > modelTimeToPause;
+                        // An alarm set to a time already passed pauses at once, without going back.
                         if (isModelTimeToPauseReached)
-                            nextActionTime = modelTimeToPause;
+                            nextActionTime = modelTimeToPause > currentModelTime ? modelTimeToPause : currentModelTime;
                         if (!isMaxSimulationSpeed)
                         {
                             TimeSpan timeToWait = WallTimeOf(nextActionTime) - DateTime.Now;
@@ -266,7 +267,7 @@ namespace Microscopic_Traffic_Simulator___Model.SimulationControl
                             }
                         }
                         if (isModelTimeToPauseReached)
-                            CurrentModelTime = modelTimeToPause;
+                            CurrentModelTime = nextActionTime;
                         else if (!PerformNextAction().IsPauseScheduled)
                             continue;
                     }
