@@ -75,6 +75,12 @@ namespace MicroscopicTrafficSimulator.Tests
             Assert.True(mainViewModel.CanvasViewModel.GeometricTopology.IsEmpty);
             Assert.Null(settings.LastGeometricTopologyPath);
             Assert.Empty(interactions.ErrorMessages);
+
+            // So is a file that is gone, with no question asked.
+            settings.LastGeometricTopologyPath = Path.GetFullPath("gone.gt");
+            mainViewModel = Start();
+            Assert.True(mainViewModel.CanvasViewModel.GeometricTopology.IsEmpty);
+            Assert.Equal(0, interactions.SaveChangesQuestions);
         }
 
         [Fact]
@@ -283,9 +289,10 @@ namespace MicroscopicTrafficSimulator.Tests
         }
 
         [Fact]
-        public void Speed_changes_and_going_back_to_construction_stops_the_run()
+        public void Speed_changes_and_going_back_to_construction_stops_the_run_and_ends_the_building_mode()
         {
             var mainViewModel = Start();
+            mainViewModel.ConstructionViewModel.CurrentBuildingMode = BuildingMode.Lane;
             var simulationControlViewModel = EnterSimulation(mainViewModel);
             Assert.Equal(1, simulationControlViewModel.CustomSimulationSpeed);
 
@@ -306,6 +313,11 @@ namespace MicroscopicTrafficSimulator.Tests
             simulationControlViewModel.SwitchToConstructionModeCommand.Execute(null);
             Assert.Same(mainViewModel.ConstructionViewModel, mainViewModel.CurrentTopPanelViewModel);
             Assert.Equal(SimulationState.SimulationStopped, simulationControlViewModel.CellularTopology.Simulation.SimulationState);
+            Assert.Equal(mainViewModel.ConstructionViewModel.CurrentBuildingMode, mainViewModel.CanvasViewModel.BuildingMode);
+
+            // A rebuilt simulation keeps the max speed that stays ticked.
+            mainViewModel.GetParametersViewModel().OkCommand.Execute(null);
+            Assert.True(simulationControlViewModel.CellularTopology.Simulation.IsMaxSimulationSpeed);
         }
     }
 }

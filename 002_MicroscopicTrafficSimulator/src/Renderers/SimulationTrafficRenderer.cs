@@ -150,7 +150,8 @@ namespace Microscopic_Traffic_Simulator.Renderers
 
         /// <summary>
         /// Can be raised off the UI thread, so rendering is marshalled to the dispatcher. The pause
-        /// time is recorded first.
+        /// time is recorded first. The commands are asked again whether they can run, since a
+        /// pause by an alarm comes from no click.
         /// </summary>
         private void simulation_SimulationPaused(object sender, System.EventArgs e)
         {
@@ -158,6 +159,7 @@ namespace Microscopic_Traffic_Simulator.Renderers
             System.Windows.Application.Current.Dispatcher.Invoke(() =>
             {
                 RenderSimulationTraffic(Rendering.Single);
+                System.Windows.Input.CommandManager.InvalidateRequerySuggested();
             }, System.Windows.Threading.DispatcherPriority.Render);
         }
 

@@ -76,6 +76,8 @@ namespace Microscopic_Traffic_Simulator.ViewModels
                     messenger.GetEvent<ConstructionViewModel.BuildCellularTopologyMessage>().Publish(geometricTopology, parameters);
                 }
             );
+            // The canvas ends construction mode on a build request, so the panel shows that too.
+            messenger.GetEvent<BuildCellularTopologyMessage>().Subscribe((topology, parameters) => CurrentBuildingMode = BuildingMode.None);
         }
 
 

@@ -207,8 +207,8 @@ namespace Microscopic_Traffic_Simulator.ViewModels
         }
 
         /// <summary>
-        /// Opens the last used file if it still exists. A failed open clears the stored path and
-        /// falls back to a new topology, so a broken file does not block startup.
+        /// Opens the last used file if it still exists. A missing file or a failed open clears the
+        /// stored path and falls back to a new topology, so a broken file does not block startup.
         /// </summary>
         public void Initialize(string newTopologyName, string languageOnStartup)
         {
@@ -216,6 +216,7 @@ namespace Microscopic_Traffic_Simulator.ViewModels
 
             if (string.IsNullOrEmpty(settings.LastGeometricTopologyPath) || !File.Exists(settings.LastGeometricTopologyPath))
             {
+                settings.LastGeometricTopologyPath = String.Empty;
                 NewGeometricTopology(newTopologyName);
                 return;
             }

@@ -317,6 +317,7 @@ namespace Microscopic_Traffic_Simulator.ViewModels
             }
 
             cellularTopology = new CellularTopology(geometricTopology, parameters);
+            cellularTopology.Simulation.IsMaxSimulationSpeed = isMaxSimulationSpeed;
             CustomSimulationSpeed = cellularTopology.Simulation.SimulationSpeed;
 
             cellularTopology.Simulation.ModelTimeChanged += Simulation_ModelTimeChanged;

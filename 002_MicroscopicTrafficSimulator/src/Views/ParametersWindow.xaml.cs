@@ -12,8 +12,12 @@ namespace Microscopic_Traffic_Simulator.Views
             InitializeComponent();
         }
 
+        /// <summary>
+        /// Focus moves to the button first, so OK by Enter also hands on the value being typed.
+        /// </summary>
         private void OkButton_Click(object sender, RoutedEventArgs e)
         {
+            ((UIElement)sender).Focus();
             Close();
         }
     }

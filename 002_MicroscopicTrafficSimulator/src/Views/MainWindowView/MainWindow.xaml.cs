@@ -68,6 +68,7 @@ namespace Microscopic_Traffic_Simulator.Views.MainWindowView
       {
         var simulationTrafficRenderer = canvasUserControl.SimulationTrafficRenderer;
         simulationTrafficRenderer.DetachEventHandlerFromCellularTopology();
+        simulationTrafficRenderer.CellularTopology = null;
         if (viewModel.CurrentTopPanelViewModel == viewModel.SimulationControlViewModel)
         {
           simulationTrafficRenderer.CellularTopology = viewModel.CanvasViewModel.CellularTopology;
