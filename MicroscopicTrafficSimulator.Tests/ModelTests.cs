@@ -1,7 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Globalization;
 using System.Linq;
+using System.Runtime.Serialization;
+using System.Runtime.Serialization.Formatters.Binary;
 using System.Threading;
 using System.Windows;
 using Microscopic_Traffic_Simulator___Model.CellularTopologyObjects;
@@ -124,6 +127,14 @@ namespace MicroscopicTrafficSimulator.Tests
             cellularTopology.Stop();
             Assert.Equal(gpsOutput, File.ReadAllLines("gpsout.txt"));
             Assert.True(File.Exists("gpsout_1.txt"));
+
+            // Directions are unit vectors whatever the cell length.
+            var parameters = TestModel.DefaultParameters();
+            parameters.CellularTopologyParameters.P1_CellLength = 2;
+            cellularTopology = TestModel.Build(parameters, new StraightLane(new Point(0, 0), new Point(0, 150)));
+            for (int i = 0; i < 7; i++)
+                cellularTopology.StepForward(3);
+            Assert.Equal(new Vector(0, 1), cellularTopology.CarsManager.CellsWithCarInCurrentStep.Values.Single().NormalizedDirectionVector);
         }
 
         [Fact]
@@ -222,9 +233,12 @@ namespace MicroscopicTrafficSimulator.Tests
         {
             TestModel.EnterNewWorkingDirectory(
                 "1,2 1,0 00:00:00 7\n" +
+                "5,5 1,0 00:00:00 6\n" +
                 "2,2 1,0 00:00:01 7\n" +
                 "3,2 0,1 00:00:02 7\n" +
-                "9,9 1,0 00:00:02 8\n");
+                "9,9 1,0 00:00:02 8\n" +
+                "4,2 0,1 00:00:03 7\n" +
+                "5,2 0,1 00:00:04 7\n");
             var cellularTopology = TestModel.Build(TestModel.DefaultParameters(), new StraightLane(new Point(0, 0), new Point(50, 0)));
             var gpsRecordsManager = cellularTopology.GpsRecordsManager;
 
@@ -237,6 +251,12 @@ namespace MicroscopicTrafficSimulator.Tests
             Assert.Equal(new Point(3, 2), gpsRecordsManager.CarCurrentGPSInputLocations[7].Location);
             Assert.Equal(new Vector(0, 1), gpsRecordsManager.CarCurrentGPSInputLocations[7].DirectionNormalizedVector);
             Assert.Equal(new Point(9, 9), gpsRecordsManager.CarCurrentGPSInputLocations[8].Location);
+            // Cars missing from the step's records are gone, even when the last records of them
+            // are two steps old.
+            Assert.Equal(new[] { 7, 8 }, gpsRecordsManager.CarCurrentGPSInputLocations.Keys.OrderBy(car => car));
+            cellularTopology.StepForward();
+            cellularTopology.StepForward();
+            Assert.Equal(new[] { 7 }, gpsRecordsManager.CarCurrentGPSInputLocations.Keys);
 
             // With the records used up, the replay ends.
             cellularTopology.StepForward();
@@ -250,6 +270,21 @@ namespace MicroscopicTrafficSimulator.Tests
 
         [Fact]
         public void A_sensor_brings_cars_in_at_its_cell_and_records_the_speeds_of_the_cars_that_pass_it()
+        {
+            // Speeds are read as they are written, whatever the number format of the machine.
+            CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("sk-SK");
+            try
+            {
+                BringCarsInAndRecordThem();
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
+        }
+
+        static void BringCarsInAndRecordThem()
         {
             TestModel.EnterNewWorkingDirectory(sensorInput: "00:00:02 3.6\n00:00:02 7.2\n");
             var parameters = TestModel.DefaultParameters();
@@ -277,6 +312,17 @@ namespace MicroscopicTrafficSimulator.Tests
             // The cars from the lane start came to cell 1 at 5 s and 10 s, and are recorded when
             // they reach the cell before the sensor's, 98 steps later.
             Assert.Equal(new[] { "00:01:43 3.6", "00:01:48 3.6" }, File.ReadAllLines("sensorout.txt"));
+
+            // Cars that always speed up and never slow down move several cells a step, and are
+            // recorded as they pass the cell before the sensor's.
+            TestModel.EnterNewWorkingDirectory();
+            parameters.TransitionFunctionParameters.P5_LowSpeedDecProbability = 0;
+            parameters.TransitionFunctionParameters.P8_HighSpeedDecProbability = 0;
+            cellularTopology = TestModel.Build(parameters, new StraightLane(new Point(0, 0), new Point(150, 0)));
+            for (int i = 0; i < 25; i++)
+                cellularTopology.StepForward();
+            cellularTopology.Stop();
+            Assert.Equal(new[] { "00:00:18 50.4", "00:00:23 50.4" }, File.ReadAllLines("sensorout.txt"));
         }
 
         [Fact]
@@ -303,6 +349,12 @@ namespace MicroscopicTrafficSimulator.Tests
             Assert.Equal(2.5, loadedParameters.TransitionFunctionParameters.P9_DecRateWhenLeadingAcc);
             Assert.Equal(15, loadedParameters.TransitionFunctionParameters.P6_DecProbabilitySpeedBound);
             Assert.Equal(TimeSpan.FromSeconds(1), loadedParameters.CellularTopologyParameters.P2_SimulationStepInterval);
+
+            // A file of objects of other types is refused.
+            using (var stream = File.Create("other.bin"))
+                new BinaryFormatter().Serialize(stream, new System.Collections.ArrayList { "not a topology" });
+            Assert.Throws<SerializationException>(() => GeometricTopology.Deserialize("other.bin"));
+            Assert.Throws<SerializationException>(() => Parameters.Deserialize("other.bin"));
 
             // The loaded topology runs.
             var loadedCellularTopology = new CellularTopology(loadedTopology, loadedParameters);

@@ -69,8 +69,14 @@ namespace Microscopic_Traffic_Simulator___Model.CellularTopologyObjects
             {
                 car = kvp.Key;
                 cell = car.PerformTransition(random);
-                // The sensor is the one on the cell just ahead of the car's new front cell.
-                sensor = cell.FollowingCell == null ? null : cell.FollowingCell.Sensor;
+                // The sensor is the one on the cell just ahead of any cell that the front reached
+                // in this step, so a car that moves several cells at once does not jump over it.
+                sensor = null;
+                for (Cell reached = kvp.Value; sensor == null && reached != cell; )
+                {
+                    reached = reached.FollowingCell;
+                    sensor = reached.FollowingCell == null ? null : reached.FollowingCell.Sensor;
+                }
                 if (sensor != null && !car.IsRecordedBySensor)
                     sensor.AddOutputRecord(currentModelTime, car.NewSpeed);
                 // The indexer adds or overwrites, so a car carried over from an earlier step is

@@ -17,8 +17,8 @@ namespace Microscopic_Traffic_Simulator___Model.CellularTopologyObjects
 		/*Getters and setters*/
 		public Point Location { get { return location; } }
 		/// <summary>
-		/// Set by the builder from the next cell's location, so it is not normalized to unit
-		/// length. It stays at its default for the last cell of a lane.
+		/// Set by the builder towards the next cell's location, normalized to unit length. The
+		/// last cell of a lane has the direction of the cell before it.
 		/// </summary>
 		public Vector NormalizedDirectionVector
 		{

@@ -54,9 +54,11 @@ namespace Microscopic_Traffic_Simulator___Model.CellularTopologyObjects
                         }
                         previousCell.FollowingCell = cell;
                         cell.PreviousCell = previousCell;
-                        // Each cell's direction is set only once its successor is known, so the
-                        // final cell of a lane keeps a zero vector.
-                        previousCell.NormalizedDirectionVector = cell.Location - previousCell.Location;
+                        // Each cell's direction is the unit vector towards its successor. The final
+                        // cell of a lane keeps the direction of the cell before it.
+                        Vector direction = cell.Location - previousCell.Location;
+                        direction.Normalize();
+                        previousCell.NormalizedDirectionVector = cell.NormalizedDirectionVector = direction;
                     }
                     previousCell = cell;
                     ++cnt;

@@ -71,12 +71,12 @@ namespace Microscopic_Traffic_Simulator___Model.CellularTopologyObjects
         {
             foreach (var carAndCell in carsManager.CellsWithCarInCurrentStep)
             {
-                // A car past the lane end is placed along the x axis by outside times the cell
+                // A car past the lane end is placed along its direction by outside times the cell
                 // length. For example, 2 × 7.5 puts it 15 metres beyond its last cell.
                 AddOutputRecord(new Record
                 {
-                    Point = carAndCell.Value.Location +
-                            new Vector(carAndCell.Key.Outside * cellularTopologyParameters.P1_CellLength, 0),
+                    Point = carAndCell.Value.Location + carAndCell.Value.NormalizedDirectionVector
+                            * carAndCell.Key.Outside * cellularTopologyParameters.P1_CellLength,
                     DirectionNormalizedVector = carAndCell.Value.NormalizedDirectionVector,
                     Time = currentModelTime + cellularTopologyParameters.P2_SimulationStepInterval,
                     CarHashCode = carAndCell.Key.GetHashCode()
@@ -121,6 +121,9 @@ namespace Microscopic_Traffic_Simulator___Model.CellularTopologyObjects
                         carPreviousGPSInputLocations = carCurrentGPSInputLocations;
                         carCurrentGPSInputLocations = tempCarLocationsPrevStep;
                         carsInCurrentStepSaved = new HashSet<int>();
+                        // The reused dictionary still holds the cars of two steps back, so they
+                        // are checked as well.
+                        carsInPreviousStepNotInCurrentStep.UnionWith(carCurrentGPSInputLocations.Keys);
                     }
 
                     //Check if a car with the certain hash actually exists
@@ -131,8 +134,9 @@ namespace Microscopic_Traffic_Simulator___Model.CellularTopologyObjects
                         carCurrentGPSInputLocations.Add(gpsRecord.CarHashCode,
                             new LocationAndDirection(gpsRecord.Point, gpsRecord.DirectionNormalizedVector));
 
-                    // Cars seen in the previous batch but missing from this one remain in the set
-                    // and are removed below, so vanished cars disappear after one step.
+                    // Cars seen in the previous batch or left from the one before it, but missing
+                    // from this one, remain in the set and are removed below, so vanished cars
+                    // disappear after one step.
                     carsInPreviousStepNotInCurrentStep.Remove(gpsRecord.CarHashCode);
                     carsInCurrentStepSaved.Add(gpsRecord.CarHashCode);
 
@@ -140,8 +144,9 @@ namespace Microscopic_Traffic_Simulator___Model.CellularTopologyObjects
                     carsInCurrentStepArePreviousLocations = false;
                 }
 
-                foreach (int carHashCode in carsInPreviousStepNotInCurrentStep)
-                    carCurrentGPSInputLocations.Remove(carHashCode);
+                if (carsInCurrentStepSaved != null)
+                    foreach (int carHashCode in carsInPreviousStepNotInCurrentStep)
+                        carCurrentGPSInputLocations.Remove(carHashCode);
 
                 // The cars in this batch become the set to check against on the next call.
                 if (carsInCurrentStepSaved != null) carsInPreviousStepNotInCurrentStep = carsInCurrentStepSaved;

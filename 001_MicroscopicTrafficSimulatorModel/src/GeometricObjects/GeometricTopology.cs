@@ -4,6 +4,7 @@ using System.Collections.ObjectModel;
 using System.IO;
 using System.Runtime.Serialization.Formatters.Binary;
 using Microscopic_Traffic_Simulator___Model.GeometricObjects.Lanes;
+using Microscopic_Traffic_Simulator___Model.Utilities;
 
 namespace Microscopic_Traffic_Simulator___Model.GeometricObjects
 {
@@ -25,7 +26,7 @@ namespace Microscopic_Traffic_Simulator___Model.GeometricObjects
         public static GeometricTopology Deserialize(string path)
         {
             using (var fs = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.Read))
-                return (GeometricTopology)(new BinaryFormatter()).Deserialize(fs);
+                return (GeometricTopology)(new BinaryFormatter() { Binder = new ModelTypesBinder() }).Deserialize(fs);
         }
 
         public void Serialize(string path)

@@ -55,7 +55,7 @@ namespace Microscopic_Traffic_Simulator___Model.TrafficObjects
                 inputRecords.Add(new Record()
                 {
                     Time = TimeSpan.Parse(data[0]),
-                    Speed = double.Parse(data[1])
+                    Speed = double.Parse(data[1], System.Globalization.CultureInfo.InvariantCulture)
                 });
             }
         }

@@ -37,6 +37,12 @@ namespace Microscopic_Traffic_Simulator.Converters
             )
         {
             TimeSpan timeSpan;
+            // Hours of 24 or more, as Convert writes them, are read apart from the rest.
+            string text = (string)value;
+            int hours, colon = text.IndexOf(':');
+            if (colon > 0 && int.TryParse(text.Substring(0, colon), out hours)
+                && TimeSpan.TryParse("0:" + text.Substring(colon + 1), out timeSpan))
+                return TimeSpan.FromHours(hours) + timeSpan;
             // Text that does not parse gives null rather than throwing.
             return TimeSpan.TryParse((string) value, out timeSpan) 
                 ? timeSpan : (object)null;

@@ -144,7 +144,7 @@ namespace Microscopic_Traffic_Simulator.Renderers
             // length. A car that has fully left the topology disappears.
             Vector v = pointToDraw - previousLocation;
             if (v.Length - (currentLocation - previousLocation).Length <= carLength * cellularTopology.Parameters.CellularTopologyParameters.P1_CellLength)
-                dc.DrawLine(carPen, TransformRealWorldPoint(pointToDraw - carLength * carDirectionNormalizedVector), TransformRealWorldPoint(pointToDraw));
+                dc.DrawLine(carPen, TransformRealWorldPoint(pointToDraw - carLength * cellularTopology.Parameters.CellularTopologyParameters.P1_CellLength * carDirectionNormalizedVector), TransformRealWorldPoint(pointToDraw));
         }
 
 
@@ -182,7 +182,10 @@ namespace Microscopic_Traffic_Simulator.Renderers
             if (cellularTopology.Simulation.SimulationState != SimulationState.SimulationStopped)
             {
                 DateTime dateTimeNow = GetCurrentDateTime();
-                dateTimeOfLastSimStep += ((dateTimeNow - dateTimeOfLastSimStep).Divide(rate));
+                // Shrinks the elapsed time by the rate so that elapsed times the new speed stays
+                // the same. For example, 2 s at speed 1 becomes 1 s at speed 2.
+                dateTimeOfLastSimStep = dateTimeNow -
+                        ((dateTimeNow - dateTimeOfLastSimStep).Divide(rate));
             }
         }
 

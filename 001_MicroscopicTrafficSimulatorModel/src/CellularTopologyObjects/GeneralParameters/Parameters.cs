@@ -2,6 +2,7 @@ using System;
 using System.Runtime.Serialization.Formatters.Binary;
 using Microscopic_Traffic_Simulator___Model.GeneralParameters;
 using System.IO;
+using Microscopic_Traffic_Simulator___Model.Utilities;
 
 namespace Microscopic_Traffic_Simulator___Model.CellularTopologyObjects.GeneralParameters
 {
@@ -15,7 +16,7 @@ namespace Microscopic_Traffic_Simulator___Model.CellularTopologyObjects.GeneralP
         public static Parameters Deserialize(string path)
         {
             using (var fs = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.Read))
-                return (Parameters)(new BinaryFormatter()).Deserialize(fs);
+                return (Parameters)(new BinaryFormatter() { Binder = new ModelTypesBinder() }).Deserialize(fs);
         }
 
         public void Serialize(string path)
