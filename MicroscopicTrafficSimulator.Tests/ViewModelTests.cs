@@ -99,7 +99,7 @@ namespace MicroscopicTrafficSimulator.Tests
             Assert.False(mainViewModel.SaveGeometricTopologyCommand.CanExecute(null));
             Assert.Equal("first", mainViewModel.GeometricTopologyName);
 
-            canvasViewModel.BuildNewBezierLaneLane(new Point(0, 0), new Point(5, 5), new Point(10, 5), new Point(15, 0));
+            canvasViewModel.BuildNewBezierLane(new Point(0, 0), new Point(5, 5), new Point(10, 5), new Point(15, 0));
             Assert.IsType<BezierLane>(canvasViewModel.GeometricTopology.Lanes[1]);
             mainViewModel.HasChangesSaved = true;
             canvasViewModel.CreateGeneratorForLane(canvasViewModel.GeometricTopology.Lanes[1]);

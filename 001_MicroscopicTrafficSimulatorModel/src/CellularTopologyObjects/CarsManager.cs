@@ -36,7 +36,7 @@ namespace Microscopic_Traffic_Simulator___Model.CellularTopologyObjects
         internal void ProcessCarsOutsideOfTopology()
         {
             //Create a hashset of cars that are outside of the topology
-            var hashCodesOfCarsOutsideTopology = new HashSet<Car>();
+            var carsOutsideTopology = new HashSet<Car>();
             Car car;
             foreach (var kvp in cellsWithCarInCurrentStep)
             {
@@ -46,15 +46,15 @@ namespace Microscopic_Traffic_Simulator___Model.CellularTopologyObjects
                     // The car's cells are freed before its entries are dropped, so no cell keeps
                     // pointing to a removed car.
                     car.RemoveCarFromCells();
-                    hashCodesOfCarsOutsideTopology.Add(car);
+                    carsOutsideTopology.Add(car);
                 }
             }
 
             //Remove all cars from dictionaries using the help of the hashset
-            foreach (var hashCode in hashCodesOfCarsOutsideTopology)
+            foreach (var carOutsideTopology in carsOutsideTopology)
             {
-                cellsWithCarInPreviousStep.Remove(hashCode);
-                cellsWithCarInCurrentStep.Remove(hashCode);
+                cellsWithCarInPreviousStep.Remove(carOutsideTopology);
+                cellsWithCarInCurrentStep.Remove(carOutsideTopology);
             }
         }
 

@@ -215,7 +215,7 @@ namespace Microscopic_Traffic_Simulator___Model.CellularTopologyObjects
             carsManager.ClearCars();
 
             generatorsManager.FinalizeGeneratorsWork();
-            gpsRecordsManager.ResetGPSInputRecordsInformationAndSaveInputRecords();
+            gpsRecordsManager.ResetGPSInputRecordsInformationAndSaveOutputRecords();
         }
 
         public void Pause()

@@ -63,7 +63,7 @@ namespace Microscopic_Traffic_Simulator___Model.CellularTopologyObjects
             generatorsWithTickets.Clear();
             foreach (Generator generator in generators)
                 if (generator is Sensor)
-                    (generator as Sensor).SaveInputRecords();
+                    (generator as Sensor).SaveOutputRecords();
         }
 
         public void DetachFromGeneratorEvents()

@@ -160,7 +160,7 @@ namespace Microscopic_Traffic_Simulator___Model.CellularTopologyObjects
         }
 
         /*Loading and saving input gps data*/
-        internal void ResetGPSInputRecordsInformationAndSaveInputRecords()
+        internal void ResetGPSInputRecordsInformationAndSaveOutputRecords()
         {
             // This writes the output file and also resets the input replay state for the next run.
             gpsInputCarsCounter = 0;

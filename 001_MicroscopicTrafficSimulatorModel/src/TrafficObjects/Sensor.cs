@@ -60,7 +60,7 @@ namespace Microscopic_Traffic_Simulator___Model.TrafficObjects
             }
         }
 
-        internal void SaveInputRecords()
+        internal void SaveOutputRecords()
         {
             var store = new FileDataStore(pathToOutputRecords);
             using (var writer = store.GetStreamWriter())

@@ -17,9 +17,9 @@ namespace Microscopic_Traffic_Simulator.Renderers
             /// These indexes follow the base StartPoint and EndPoint entries (0 and 1) in the
             /// distance list.
             /// </summary>
-            internal const int FirstControldPoint = 2;
+            internal const int FirstControlPoint = 2;
 
-            internal const int SecordControlPoint = 3;
+            internal const int SecondControlPoint = 3;
         }
 
         private const double ControlPointCircleRadius = 2;
@@ -75,7 +75,7 @@ namespace Microscopic_Traffic_Simulator.Renderers
         }
 
         internal override void RenderBuildingLane(
-            Point cursorPointOnCanas)
+            Point cursorPointOnCanvas)
         {
             if (startWorldPoint.HasValue)
             {
@@ -83,7 +83,7 @@ namespace Microscopic_Traffic_Simulator.Renderers
                 {
                     // Records the cursor only once the end point exists; before that, the base
                     // call records it.
-                    lastCursorPointOnCanvas = cursorPointOnCanas;
+                    lastCursorPointOnCanvas = cursorPointOnCanvas;
                     if (firstWorldControlPoint.HasValue)
                     {
                         // With all four points set, the finished curve is drawn, with small filled
@@ -148,7 +148,7 @@ namespace Microscopic_Traffic_Simulator.Renderers
                                     this.TransformRealWorldPoint(this.startWorldPoint.Value)
                                     , this.TransformRealWorldPoint(this.endWorldPoint.Value)
                                     , this.TransformRealWorldPoint(this.firstWorldControlPoint.Value)
-                                    , cursorPointOnCanas
+                                    , cursorPointOnCanvas
                                     ));
                                 dc.DrawEllipse(Brushes.Green, null
                                     , this.TransformRealWorldPoint(this.firstWorldControlPoint.Value)
@@ -167,15 +167,15 @@ namespace Microscopic_Traffic_Simulator.Renderers
                                 , new BezierCurveGeometryCreator().GetBezierCurveGeometry(
                                 this.TransformRealWorldPoint(this.startWorldPoint.Value)
                                 , this.TransformRealWorldPoint(this.endWorldPoint.Value)
-                                , cursorPointOnCanas
-                                , cursorPointOnCanas
+                                , cursorPointOnCanvas
+                                , cursorPointOnCanvas
                                 ));
                         }
                     }
                 }
                 else
                 {
-                    base.RenderBuildingLane(cursorPointOnCanas);
+                    base.RenderBuildingLane(cursorPointOnCanvas);
                 }
             }
         }
@@ -248,13 +248,13 @@ namespace Microscopic_Traffic_Simulator.Renderers
             SetPointToDraggingModeIfCursorIsNearAndDragging(
                 ref isFirstControlPointBeingDragged
                 , cursorPointOnCanvas
-                , squaredDistances[BezierLanePoints.FirstControldPoint]
+                , squaredDistances[BezierLanePoints.FirstControlPoint]
                 , squaredDistances
                 );
             SetPointToDraggingModeIfCursorIsNearAndDragging(
                 ref secondControlPointIsMoving
                 , cursorPointOnCanvas
-                , squaredDistances[BezierLanePoints.SecordControlPoint],
+                , squaredDistances[BezierLanePoints.SecondControlPoint],
                 squaredDistances
                 );
         }

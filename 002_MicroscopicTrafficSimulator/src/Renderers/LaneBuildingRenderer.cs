@@ -48,7 +48,7 @@ namespace Microscopic_Traffic_Simulator.Renderers
 
         protected Point lastCursorPointOnCanvas;
 
-        internal Point LastCursorPointOnCavnas
+        internal Point LastCursorPointOnCanvas
         {
             get
             {

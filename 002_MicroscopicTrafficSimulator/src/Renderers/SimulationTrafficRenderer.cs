@@ -70,7 +70,7 @@ namespace Microscopic_Traffic_Simulator.Renderers
                 /// because the mutex is nowhere taken inside the body of this loop.
                 cellularTopology.CarsDictionariesMutex.WaitOne();
 
-                Pen carInputGpsDataPen = new Pen(Brushes.Green, 2 * PixelsPerMeter);
+                Pen simulatedCarPen = new Pen(Brushes.Green, 2 * PixelsPerMeter);
                 Pen semiAutonomousCarInputGpsDataPen = new Pen(Brushes.LightGreen, 2 * PixelsPerMeter);
                 DateTime dateTimeNow = DateTime.Now;
 
@@ -86,16 +86,16 @@ namespace Microscopic_Traffic_Simulator.Renderers
                     // keeps moving beyond the last cell.
                     DrawCar(rendering, dc, dateTimeNow, car.Outside, car.Length,
                         previousCell.Location, currentCell.Location, currentCell.NormalizedDirectionVector,
-                        carInputGpsDataPen);
+                        simulatedCarPen);
                 }
 
 
                 // Only ids with both a previous and a current record can be interpolated; the rest
                 // are skipped this frame.
-                IEnumerable<int> sortedCarInIdsFromPreviousInput = cellularTopology.GpsRecordsManager
+                IEnumerable<int> carIdsInPreviousAndCurrentInput = cellularTopology.GpsRecordsManager
                     .CarPreviousGPSInputLocations.Keys.Where(i => cellularTopology.GpsRecordsManager.CarCurrentGPSInputLocations.ContainsKey(i));
 
-                foreach (int i in sortedCarInIdsFromPreviousInput)
+                foreach (int i in carIdsInPreviousAndCurrentInput)
                 {
                     // These cars have no outside offset and a fixed length of 4 cells.
                     DrawCar(rendering, dc, dateTimeNow, 0, 4,

@@ -48,13 +48,13 @@ namespace Microscopic_Traffic_Simulator.Renderers
                     }
                     else if (lane is Microscopic_Traffic_Simulator___Model.GeometricObjects.Lanes.BezierLane)
                     {
-                        var lBzr = lane as Microscopic_Traffic_Simulator___Model.GeometricObjects.Lanes.BezierLane;
+                        var bezierLane = lane as Microscopic_Traffic_Simulator___Model.GeometricObjects.Lanes.BezierLane;
 
                         dc.DrawGeometry(null,
                             new Pen(Brushes.Black, 1),
                             new BezierCurveGeometryCreator().GetBezierCurveGeometry(
-                                    TransformRealWorldPoint(lBzr.StartNode.Location), TransformRealWorldPoint(lBzr.EndNode.Location),
-                                    TransformRealWorldPoint(lBzr.FirstControlLocation), TransformRealWorldPoint(lBzr.SecondControlLocation)
+                                    TransformRealWorldPoint(bezierLane.StartNode.Location), TransformRealWorldPoint(bezierLane.EndNode.Location),
+                                    TransformRealWorldPoint(bezierLane.FirstControlLocation), TransformRealWorldPoint(bezierLane.SecondControlLocation)
                         ));
                     }
 

@@ -68,12 +68,11 @@ namespace Microscopic_Traffic_Simulator.Renderers
             do
             {
                 h00 = F1(t);
-                h10 = F2(t);
-                h01 = F3(t);
+                h01 = F2(t);
+                h10 = F3(t);
                 h11 = F4(t);
 
-                // F1 to F4 weigh p_0, p_1, m_0 and m_1 in that order, whatever their h names.
-                xPrV.X = (p_0.X * h00) + (p_1.X * h10) + (m_0.X * h01) + (m_1.X * h11);
+                xPrV.X = (p_0.X * h00) + (p_1.X * h01) + (m_0.X * h10) + (m_1.X * h11);
 
                 if (x > xPrV.X)
                 {
@@ -89,7 +88,7 @@ namespace Microscopic_Traffic_Simulator.Renderers
             } while (Math.Abs(x - xPrV.X) > epsilon);
 
             // Uses the weights from the last pass, whose x is within epsilon of the input.
-            var y = (p_0.Y * h00) + (p_1.Y * h10) + (m_0.Y * h01) + (m_1.Y * h11);
+            var y = (p_0.Y * h00) + (p_1.Y * h01) + (m_0.Y * h10) + (m_1.Y * h11);
 
             return y;
         }

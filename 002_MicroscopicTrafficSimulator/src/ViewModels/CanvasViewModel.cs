@@ -64,7 +64,7 @@ namespace Microscopic_Traffic_Simulator.ViewModels
             messenger.GetEvent<ConstructionViewModel.GeometricTopologyModifiedMessage>().Publish();
         }
 
-        internal void BuildNewBezierLaneLane(Point startPoint, Point firstControlPoint, Point secondControlPoint, Point endPoint)
+        internal void BuildNewBezierLane(Point startPoint, Point firstControlPoint, Point secondControlPoint, Point endPoint)
         {
             geometricTopology.AddLane(new BezierLane(startPoint, firstControlPoint, secondControlPoint, endPoint));
             messenger.GetEvent<ConstructionViewModel.GeometricTopologyModifiedMessage>().Publish();

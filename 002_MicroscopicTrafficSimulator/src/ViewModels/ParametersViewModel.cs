@@ -87,7 +87,7 @@ namespace Microscopic_Traffic_Simulator.ViewModels
         }
 
         /// <summary>
-        /// P6. Decelaration probability speed bound [m/s]
+        /// P6. Deceleration probability speed bound [m/s]
         /// </summary>
         public int P6_DecProbabilitySpeedBound
         {

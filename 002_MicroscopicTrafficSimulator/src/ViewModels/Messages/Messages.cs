@@ -27,7 +27,7 @@ namespace Microscopic_Traffic_Simulator.ViewModels.Messages
             subscribers.Add(subscriber);
         }
 
-        internal void Unsubcsribe(Action<TPayload> subscriber)
+        internal void Unsubscribe(Action<TPayload> subscriber)
         {
             subscribers.Remove(subscriber);
         }
@@ -56,7 +56,7 @@ namespace Microscopic_Traffic_Simulator.ViewModels.Messages
             subscribers.Add(subscriber);
         }
 
-        internal void Unsubcsribe(Action subscriber)
+        internal void Unsubscribe(Action subscriber)
         {
             subscribers.Remove(subscriber);
         }
@@ -80,7 +80,7 @@ namespace Microscopic_Traffic_Simulator.ViewModels.Messages
             subscribers.Add(subscriber);
         }
 
-        internal void Unsubcsribe(Action<TPayload, TPayload2> subscriber)
+        internal void Unsubscribe(Action<TPayload, TPayload2> subscriber)
         {
             subscribers.Remove(subscriber);
         }

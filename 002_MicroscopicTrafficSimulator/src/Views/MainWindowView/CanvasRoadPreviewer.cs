@@ -86,7 +86,7 @@ namespace Microscopic_Traffic_Simulator.Views.MainWindowView
           // In Bezier mode the dictionary maps to a BezierLaneBuildingRenderer, so this cast is
           // expected to succeed.
           var bezierRenderer = currentLaneBuildingRenderer as BezierLaneBuildingRenderer;
-          canvasViewModel.BuildNewBezierLaneLane(bezierRenderer.StartWorldPoint.Value, bezierRenderer.FirstWorldControlPoint.Value, bezierRenderer.SecondWorldControlPoint.Value, bezierRenderer.EndWorldPoint.Value);
+          canvasViewModel.BuildNewBezierLane(bezierRenderer.StartWorldPoint.Value, bezierRenderer.FirstWorldControlPoint.Value, bezierRenderer.SecondWorldControlPoint.Value, bezierRenderer.EndWorldPoint.Value);
         }
 
         // The preview is cleared before the topology is redrawn, so the committed lane appears
