@@ -33,7 +33,7 @@ namespace Microscopic_Traffic_Simulator___Model.Utilities
 
         internal KeyValuePair<TKey, TValue> Pop()
         {
-            var result = new KeyValuePair<TKey, TValue>(list[0].Key, list[0].Value);
+            var result = list[0];
             list[0] = list[list.Count - 1];
             list.RemoveAt(list.Count - 1);
 

@@ -44,7 +44,7 @@ namespace Microscopic_Traffic_Simulator.Converters
                 && TimeSpan.TryParse("0:" + text.Substring(colon + 1), out timeSpan))
                 return TimeSpan.FromHours(hours) + timeSpan;
             // Text that does not parse gives null rather than throwing.
-            return TimeSpan.TryParse((string) value, out timeSpan) 
+            return TimeSpan.TryParse(text, out timeSpan) 
                 ? timeSpan : (object)null;
         }
 

@@ -18,7 +18,7 @@ namespace Microscopic_Traffic_Simulator.Renderers
             internal const int EndPoint = 1;
         }
 
-        protected Pen pen = new Pen(Brushes.Green, 1);
+        protected Pen pen = new Pen(Brushes.Green, PenThickness);
 
         internal LaneBuildingRenderer(DrawingVisual visual)
             : base(visual)
@@ -33,10 +33,9 @@ namespace Microscopic_Traffic_Simulator.Renderers
         protected const double DraggingCircleRadius = 4;
 
         /// <summary>
-        /// Must stay equal to DraggingCircleRadius squared (4*4), because hit tests compare squared
-        /// pixel distances with it.
+        /// Hit tests compare squared pixel distances with it.
         /// </summary>
-        protected const double DraggingCircleRadiusSquared = 16;
+        protected const double DraggingCircleRadiusSquared = DraggingCircleRadius * DraggingCircleRadius;
 
         protected Point? startWorldPoint = null;
 

@@ -125,7 +125,7 @@ namespace Microscopic_Traffic_Simulator.Renderers
 
                 // Fraction of the step: 1 s of a 2 s interval gives 0.5. It is capped at 1 so a
                 // late step parks cars at their target instead of overshooting.
-                double coefficient = (double)timeSpanOfSimStep.Ticks / (double)cellularTopology.Parameters.CellularTopologyParameters.P2_SimulationStepInterval.Ticks;
+                double coefficient = (double)timeSpanOfSimStep.Ticks / cellularTopology.Parameters.CellularTopologyParameters.P2_SimulationStepInterval.Ticks;
                 coefficient = Math.Min(coefficient, 1);
 
                 // The target is moved Outside cells past the current cell along the direction. For

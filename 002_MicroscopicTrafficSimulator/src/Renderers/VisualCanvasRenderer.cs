@@ -59,9 +59,8 @@ namespace Microscopic_Traffic_Simulator.Renderers
             // point. Dragging the mouse right moves the reference left.
             if (lastMouseLocationOfCanvasMove.HasValue)
             {
-                Point currentMouseLocation = mouseLocationOnCanvas;
                 referenceViewPoint += (lastMouseLocationOfCanvasMove.Value
-                    - currentMouseLocation) / pixelsPerMeter;
+                    - mouseLocationOnCanvas) / pixelsPerMeter;
                 Render(mouseLocationOnCanvas);
             }
             lastMouseLocationOfCanvasMove = mouseLocationOnCanvas;

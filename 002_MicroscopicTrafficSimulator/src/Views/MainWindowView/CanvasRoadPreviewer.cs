@@ -21,7 +21,7 @@ namespace Microscopic_Traffic_Simulator.Views.MainWindowView
 
       // previousLaneType starts at the enum's default value, so the dictionary must hold a
       // renderer for that key or construction throws.
-      currentLaneBuildingRenderer = (LaneBuildingRenderer)laneTypeToRenderer[previousLaneType];
+      currentLaneBuildingRenderer = laneTypeToRenderer[previousLaneType];
     }
 
     /// <summary>
@@ -37,7 +37,7 @@ namespace Microscopic_Traffic_Simulator.Views.MainWindowView
         {
           if (i.Key == canvasViewModel.CurrentLaneType)
           {
-            ((LaneBuildingRenderer)laneTypeToRenderer[canvasViewModel.CurrentLaneType]).TransferPoints(currentLaneBuildingRenderer);
+            laneTypeToRenderer[canvasViewModel.CurrentLaneType].TransferPoints(currentLaneBuildingRenderer);
           }
         }
         
